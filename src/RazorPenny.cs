@@ -5,6 +5,7 @@ using UnityEngine;
 using System.Runtime.CompilerServices;
 using RoR2.Orbs;
 using R2API;
+using UnityEngine.AddressableAssets;
 
 namespace SeekingTheVoid
 {
@@ -12,6 +13,31 @@ namespace SeekingTheVoid
     {
         public static ItemDef RazorPennyDef;
         public static GameObject MoneyGainPrefab;
+
+        public static void Init()
+        {
+            RazorPennyDef = ScriptableObject.CreateInstance<ItemDef>();
+            RazorPennyDef.name = "RazorPenny";
+            RazorPennyDef.nameToken = "SEEKINTHEVOID_RAZORPENNY_NAME";
+            RazorPennyDef.pickupToken = "SEEKINTHEVOID_RAZORPENNY_PICKUP";
+            RazorPennyDef.descriptionToken = "SEEKINTHEVOID_RAZORPENNY_DESC";
+            RazorPennyDef.loreToken = "SEEKINTHEVOID_RAZORPENNY_LORE";
+            RazorPennyDef.deprecatedTier = ItemTier.VoidTier1;
+            RazorPennyDef.pickupIconSprite = SeekingTheVoidAssets.LoadAsset<Sprite>("RazorPennyIcon.png");
+            RazorPennyDef.pickupModelPrefab = SeekingTheVoidAssets.LoadAsset<GameObject>("RazorPenny.prefab");
+            ItemAPI.Add(new CustomItem(RazorPennyDef, ItemDisplayTransformations()));
+
+            // "Corrupts all Roll of Pennies": the game turns a held Roll of Pennies into this item.
+            ItemRelationshipProvider corruption = ScriptableObject.CreateInstance<ItemRelationshipProvider>();
+            corruption.relationshipType = Addressables.LoadAssetAsync<ItemRelationshipType>("RoR2/DLC1/Common/ContagiousItem.asset").WaitForCompletion();
+            corruption.relationships = new[] { new ItemDef.Pair { itemDef1 = Addressables.LoadAssetAsync<ItemDef>("RoR2/DLC1/GoldOnHurt/GoldOnHurt.asset").WaitForCompletion(), itemDef2 = RazorPennyDef } };
+            ContentAddition.AddItemRelationshipProvider(corruption);
+
+            MoneyGainPrefab = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Common/VFX/CoinImpact.prefab").WaitForCompletion();
+            RecalculateStatsAPI.GetStatCoefficients += RecalculateStatsAPI_GetStatCoefficients;
+            CreateLang();
+        }
+
         /// <summary>
         /// Stat hook for the crit bonus. Bodies without an inventory are skipped. RazorPennyDef
         /// must be set before any stats are recalculated.

@@ -22,6 +22,45 @@ namespace SeekingTheVoid
         public static SpawnCard GupAllySpawnCard;
         public static SpawnCard GuppyAllySpawnCard;
 
+        public static void Init()
+        {
+            // Boss tier: the summon is built on the Queen's Gland ally card.
+            StrawPairyDef = ScriptableObject.CreateInstance<ItemDef>();
+            StrawPairyDef.name = "StrawPairy";
+            StrawPairyDef.nameToken = "SEEKINTHEVOID_STRAWPAIRY_NAME";
+            StrawPairyDef.pickupToken = "SEEKINTHEVOID_STRAWPAIRY_PICKUP";
+            StrawPairyDef.descriptionToken = "SEEKINTHEVOID_STRAWPAIRY_DESC";
+            StrawPairyDef.loreToken = "SEEKINTHEVOID_STRAWPAIRY_LORE";
+            StrawPairyDef.deprecatedTier = ItemTier.Boss;
+            StrawPairyDef.pickupIconSprite = SeekingTheVoidAssets.LoadAsset<Sprite>("StrawPairyIcon.png");
+            StrawPairyDef.pickupModelPrefab = SeekingTheVoidAssets.LoadAsset<GameObject>("StrawPairy.prefab");
+            ItemAPI.Add(new CustomItem(StrawPairyDef, ItemDisplayTransformations()));
+
+            // The hidden marker that the Gup's offspring inherit; GupChildDecayBehavior turns it
+            // into HealthDecay on them.
+            GeepGipDecayDef = ScriptableObject.CreateInstance<ItemDef>();
+            GeepGipDecayDef.name = "GeepGipDecay";
+            GeepGipDecayDef.deprecatedTier = ItemTier.NoTier;
+            GeepGipDecayDef.hidden = true;
+            ItemAPI.Add(new CustomItem(GeepGipDecayDef, ItemDisplayTransformationsEmpty()));
+
+            GupDeployable = DeployableAPI.RegisterDeployableSlot(GetGupCount);
+            SetupSpawnCard();
+            On.EntityStates.Gup.BaseSplitDeath.OnEnter += BaseSplitDeath_OnEnter;
+            CreateLang();
+        }
+
+        /// <summary>
+        /// Runs once the body catalog is ready, so the offspring bodies have their indices.
+        /// </summary>
+        [SystemInitializer(typeof(BodyCatalog))]
+        public static void FindGupChildBodies()
+        {
+            geepBodyIndex = BodyCatalog.FindBodyIndex("GeepBody");
+            gipBodyIndex = BodyCatalog.FindBodyIndex("GipBody");
+        }
+
+
         /// <summary>
         /// Runs the original death-split logic first, then cancels the split for the small variant
         /// only, so a Guppy dies without spawning further children while the larger Gup still

@@ -18,6 +18,31 @@ namespace SeekingTheVoid
 
         public static BuffDef CrippleOnLargeHitCooldown;
 
+        public static void Init()
+        {
+            ToxicodendronBrineDef = ScriptableObject.CreateInstance<ItemDef>();
+            ToxicodendronBrineDef.name = "ToxicodendronBrine";
+            ToxicodendronBrineDef.nameToken = "SEEKINTHEVOID_TOXICODENDRONBRINE_NAME";
+            ToxicodendronBrineDef.pickupToken = "SEEKINTHEVOID_TOXICODENDRONBRINE_PICKUP";
+            ToxicodendronBrineDef.descriptionToken = "SEEKINTHEVOID_TOXICODENDRONBRINE_DESC";
+            ToxicodendronBrineDef.loreToken = "SEEKINTHEVOID_TOXICODENDRONBRINE_LORE";
+            ToxicodendronBrineDef.deprecatedTier = ItemTier.VoidTier2;
+            ToxicodendronBrineDef.pickupIconSprite = SeekingTheVoidAssets.LoadAsset<Sprite>("ToxicodendronBrineIcon.png");
+            ToxicodendronBrineDef.pickupModelPrefab = SeekingTheVoidAssets.LoadAsset<GameObject>("ToxicodendronBrinePrefab.prefab");
+            ItemAPI.Add(new CustomItem(ToxicodendronBrineDef, ItemDisplayTransformations()));
+
+            // "Corrupts all Noxious Thorns": the game turns held Noxious Thorns into this item.
+            ItemRelationshipProvider corruption = ScriptableObject.CreateInstance<ItemRelationshipProvider>();
+            corruption.relationshipType = Addressables.LoadAssetAsync<ItemRelationshipType>("RoR2/DLC1/Common/ContagiousItem.asset").WaitForCompletion();
+            corruption.relationships = new[] { new ItemDef.Pair { itemDef1 = Addressables.LoadAssetAsync<ItemDef>("RoR2/DLC2/Items/TriggerEnemyDebuffs/TriggerEnemyDebuffs.asset").WaitForCompletion(), itemDef2 = ToxicodendronBrineDef } };
+            ContentAddition.AddItemRelationshipProvider(corruption);
+
+            CreateBuff();
+            WeakWardDeployable = DeployableAPI.RegisterDeployableSlot(GetDeployableWardCount);
+            CreateLang();
+        }
+
+
         /// <summary>
         /// Slot limit callback: always one ward per master, whatever the multiplier.
         /// </summary>
