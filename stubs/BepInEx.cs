@@ -88,7 +88,7 @@ namespace BepInEx.Configuration
             Entry entry = entries.Find(e => e.section == section && e.key == key);
             if (entry == null)
             {
-                entry = new Entry { section = section, key = key, value = Convert.ToString(defaultValue, CultureInfo.InvariantCulture) };
+                entry = new Entry { section = section, key = key, value = defaultValue is bool b ? (b ? "true" : "false") : Convert.ToString(defaultValue, CultureInfo.InvariantCulture) };
                 entries.Add(entry);
             }
             bool described = entry.description != null;

@@ -15,8 +15,6 @@ namespace RoR2
         public struct SpawnResult
         {
             public GameObject spawnedInstance;
-            public DirectorSpawnRequest spawnRequest;
-            public bool success;
         }
     }
 
@@ -73,7 +71,7 @@ namespace RoR2
             master.teamIndex = directorSpawnRequest.teamIndexOverride ?? TeamComponent.GetObjectTeam(directorSpawnRequest.summonerBodyObject);
             NetworkServer.Spawn(spawned);
             master.SpawnBody(position, Quaternion.identity);
-            directorSpawnRequest.onSpawnedServer?.Invoke(new SpawnCard.SpawnResult { spawnedInstance = spawned, spawnRequest = directorSpawnRequest, success = true });
+            directorSpawnRequest.onSpawnedServer?.Invoke(new SpawnCard.SpawnResult { spawnedInstance = spawned });
             return spawned;
         }
     }

@@ -9,14 +9,6 @@ namespace SeekingTheVoid.Tests
 {
     public class CoastalCoralTests
     {
-        private static CharacterBody Holder(int stacks)
-        {
-            Game.Start();
-            CharacterBody holder = Game.Spawn(TeamIndex.Player);
-            holder.inventory.GiveItem(CoastalCoral.CoastalCoralDef, stacks);
-            return holder;
-        }
-
         /// <summary>A jump press; a body on the ground has landed, so its jumps are back.</summary>
         private static CharacterMotor Jump(CharacterBody body, bool grounded)
         {
@@ -40,7 +32,7 @@ namespace SeekingTheVoid.Tests
         [Fact]
         public void HolderCollectsTheOrbsItsGroundJumpsRaiseAndSpendsThemOnAnExtraJump()
         {
-            CharacterBody holder = Holder(1);
+            CharacterBody holder = Game.Holder("CoastalCoral", 1);
 
             for (int i = 0; i < 2; i++)
             {
@@ -60,7 +52,7 @@ namespace SeekingTheVoid.Tests
         [Fact]
         public void AnOrbAddsOneChargeUpToTheStacksMaximum()
         {
-            CharacterBody holder = Holder(2);
+            CharacterBody holder = Game.Holder("CoastalCoral", 2);
             holder.SetBuffCount(CoastalCoral.coralJump.buffIndex, 3);
 
             GameObject orb = Object.Instantiate(CoastalCoral.CCPickupOrb);
@@ -75,7 +67,7 @@ namespace SeekingTheVoid.Tests
         [Fact]
         public void AnExtraJumpSpendsItsCostAndNeedsThatMany()
         {
-            CharacterBody holder = Holder(2);
+            CharacterBody holder = Game.Holder("CoastalCoral", 2);
             holder.SetBuffCount(CoastalCoral.coralJump.buffIndex, 3);
             holder.GetComponent<CharacterMotor>().jumpCount = 1;
 
@@ -89,7 +81,7 @@ namespace SeekingTheVoid.Tests
         [Fact]
         public void TheDisplayBrightensAsTheChargesGrow()
         {
-            CharacterBody holder = Holder(1);
+            CharacterBody holder = Game.Holder("CoastalCoral", 1);
             GameObject display = holder.GetComponent<ModelLocator>().modelTransform.GetComponent<CharacterModel>().parentedPrefabDisplays.Single().instance;
             Material material = display.GetComponentInChildren<MeshRenderer>().materials[1];
 

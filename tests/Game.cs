@@ -35,6 +35,15 @@ namespace SeekingTheVoid.Tests
             return Path.Combine(configFolder, Plugin.PluginGUID + ".cfg");
         }
 
+        /// <summary>Starts the plug-in and spawns a Player-team body holding that many of the item.</summary>
+        internal static CharacterBody Holder(string itemName, int stacks, bool player = true, string config = null)
+        {
+            Start(config);
+            CharacterBody holder = Spawn(TeamIndex.Player, player);
+            holder.inventory.GiveItem(ItemCatalog.FindItemIndex(itemName), stacks);
+            return holder;
+        }
+
         internal static CharacterBody Spawn(TeamIndex team, bool player = true, string bodyName = null)
         {
             GameObject masterObject = UnityEngine.Object.Instantiate(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Commando/CommandoMaster.prefab").WaitForCompletion());

@@ -6,18 +6,10 @@ namespace SeekingTheVoid.Tests
 {
     public class RazorPennyTests
     {
-        private static CharacterBody Holder(int stacks)
-        {
-            Game.Start();
-            CharacterBody holder = Game.Spawn(TeamIndex.Player);
-            holder.inventory.GiveItem(RazorPenny.RazorPennyDef, stacks);
-            return holder;
-        }
-
         [Fact]
         public void HolderGainsSevenCritAndItsCritsPayStacksTimesDifficultyInGold()
         {
-            CharacterBody holder = Holder(1);
+            CharacterBody holder = Game.Holder("RazorPenny", 1);
             Assert.Equal(holder.baseCrit + 7f, holder.crit);
             holder.inventory.GiveItem(RazorPenny.RazorPennyDef, 2);
             Assert.Equal(holder.baseCrit + 7f, holder.crit);
@@ -35,7 +27,7 @@ namespace SeekingTheVoid.Tests
         [InlineData(true, DamageType.Generic, 10f, 0f)]
         public void OnlyARolledCritThatDealsDirectDamagePays(bool crit, DamageType damageType, float damage, float procCoefficient)
         {
-            CharacterBody holder = Holder(3);
+            CharacterBody holder = Game.Holder("RazorPenny", 3);
 
             Game.Hit(holder, Game.Spawn(TeamIndex.Monster), damage, crit, procCoefficient, damageType);
 
@@ -45,7 +37,7 @@ namespace SeekingTheVoid.Tests
         [Fact]
         public void ARollOfPenniesGivenToAHolderTurnsIntoARazorPenny()
         {
-            CharacterBody holder = Holder(1);
+            CharacterBody holder = Game.Holder("RazorPenny", 1);
 
             holder.inventory.GiveItem(Addressables.LoadAssetAsync<ItemDef>("RoR2/DLC1/GoldOnHurt/GoldOnHurt.asset").WaitForCompletion(), 1);
 

@@ -7,21 +7,13 @@ namespace SeekingTheVoid.Tests
 {
     public class StrawPairyTests
     {
-        private static CharacterBody Holder(int stacks, bool player = true)
-        {
-            Game.Start(Game.StrawPairyEnabled);
-            CharacterBody holder = Game.Spawn(TeamIndex.Player, player);
-            holder.inventory.GiveItem(StrawPairy.StrawPairyDef, stacks);
-            return holder;
-        }
-
         private static CharacterMaster[] Allies(CharacterBody holder) =>
             holder.master.deployablesList.Where(d => d.slot == StrawPairy.GupDeployable).Select(d => d.deployable.GetComponent<CharacterMaster>()).ToArray();
 
         [Fact]
         public void APlayerHolderSummonsOneBoostedGup()
         {
-            CharacterBody holder = Holder(2);
+            CharacterBody holder = Game.Holder("StrawPairy", 2, config: Game.StrawPairyEnabled);
 
             Game.Tick(holder, 1);
 
@@ -40,7 +32,7 @@ namespace SeekingTheVoid.Tests
         [Fact]
         public void ANewGupComesThirtySecondsAfterTheLastIsGone()
         {
-            CharacterBody holder = Holder(1);
+            CharacterBody holder = Game.Holder("StrawPairy", 1, config: Game.StrawPairyEnabled);
             Game.Tick(holder, 1);
             Allies(holder).Single().TrueKill();
 
@@ -53,7 +45,7 @@ namespace SeekingTheVoid.Tests
         [Fact]
         public void AnAIHoldersGuppyDiesWithoutSplittingWhileAGupSplits()
         {
-            CharacterBody holder = Holder(1, player: false);
+            CharacterBody holder = Game.Holder("StrawPairy", 1, player: false, config: Game.StrawPairyEnabled);
             Game.Tick(holder, 1);
             CharacterBody guppy = Allies(holder).Single().GetBody();
             CharacterBody gup = Game.Spawn(TeamIndex.Monster, player: false, bodyName: "GupBody");

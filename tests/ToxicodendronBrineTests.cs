@@ -8,14 +8,6 @@ namespace SeekingTheVoid.Tests
 {
     public class ToxicodendronBrineTests
     {
-        private static CharacterBody Holder(int stacks)
-        {
-            Game.Start();
-            CharacterBody holder = Game.Spawn(TeamIndex.Player);
-            holder.inventory.GiveItem(ToxicodendronBrine.ToxicodendronBrineDef, stacks);
-            return holder;
-        }
-
         private static InflictDotInfo[] Dots(CharacterBody victim) =>
             victim.GetComponent<DotController>()?.dotStackList.ToArray() ?? new InflictDotInfo[0];
 
@@ -26,7 +18,7 @@ namespace SeekingTheVoid.Tests
         [InlineData(2, 12.75f)]
         public void ABigHitCollapsesTheVictimAndWardsIt(int stacks, float cooldown)
         {
-            CharacterBody holder = Holder(stacks);
+            CharacterBody holder = Game.Holder("ToxicodendronBrine", stacks);
             CharacterBody victim = Game.Spawn(TeamIndex.Monster, player: false);
 
             Game.Hit(holder, victim, 4f * holder.damage);
@@ -47,7 +39,7 @@ namespace SeekingTheVoid.Tests
         [InlineData(4f, DamageType.Generic, true)]
         public void ASmallBypassingOrCooledDownHitDoesNothing(float multiple, DamageType damageType, bool onCooldown)
         {
-            CharacterBody holder = Holder(1);
+            CharacterBody holder = Game.Holder("ToxicodendronBrine", 1);
             CharacterBody victim = Game.Spawn(TeamIndex.Monster, player: false);
             if (onCooldown)
             {
@@ -63,7 +55,7 @@ namespace SeekingTheVoid.Tests
         [Fact]
         public void AVictimKeepsOneWard()
         {
-            CharacterBody holder = Holder(1);
+            CharacterBody holder = Game.Holder("ToxicodendronBrine", 1);
             CharacterBody other = Game.Spawn(TeamIndex.Player);
             other.inventory.GiveItem(ToxicodendronBrine.ToxicodendronBrineDef, 1);
             CharacterBody victim = Game.Spawn(TeamIndex.Monster, player: false);
@@ -78,7 +70,7 @@ namespace SeekingTheVoid.Tests
         [Fact]
         public void AVictimOutsideThePlayerAndMonsterTeamsGetsNoWard()
         {
-            CharacterBody holder = Holder(1);
+            CharacterBody holder = Game.Holder("ToxicodendronBrine", 1);
             CharacterBody victim = Game.Spawn(TeamIndex.Neutral, player: false);
 
             Game.Hit(holder, victim, 4f * holder.damage);
@@ -90,7 +82,7 @@ namespace SeekingTheVoid.Tests
         [Fact]
         public void AProjectilesStackLimitReachesTheCollapse()
         {
-            CharacterBody holder = Holder(1);
+            CharacterBody holder = Game.Holder("ToxicodendronBrine", 1);
             CharacterBody victim = Game.Spawn(TeamIndex.Monster, player: false);
             var projectile = new GameObject("Projectile");
             ProjectileDamage projectileDamage = projectile.AddComponent<ProjectileDamage>();
