@@ -60,7 +60,6 @@ namespace SeekingTheVoid
             gipBodyIndex = BodyCatalog.FindBodyIndex("GipBody");
         }
 
-
         /// <summary>
         /// Runs the original death-split logic first, then cancels the split for the small variant
         /// only, so a Guppy dies without spawning further children while the larger Gup still

@@ -42,7 +42,6 @@ namespace SeekingTheVoid
             CreateLang();
         }
 
-
         /// <summary>
         /// Slot limit callback: always one ward per master, whatever the multiplier.
         /// </summary>
