@@ -35,7 +35,7 @@ namespace SeekingTheVoid
 
         private void FixedUpdate()
         {
-            if ((bool)(UnityEngine.Object)this.buffActiveDisplayMaterial && (bool)(UnityEngine.Object)this.meshRenderer)
+            if ((bool)(UnityEngine.Object)this.buffActiveDisplayMaterial && (bool)(UnityEngine.Object)this.meshRenderer && (bool)(UnityEngine.Object)this.body)
             {
                 float num = 0.0f;
                 if (this.body.GetBuffCount(CoastalCoral.coralJump) > 0
