@@ -24,10 +24,10 @@ namespace SeekingTheVoid
 
         private void FixedUpdate()
         {
-            if (!((Object)ownerBody == (Object)null) && NetworkServer.active && ((Object)destroyOnTimerComponent != (Object)null && (double)destroyOnTimerComponent.GetAge() >= (double)despawnMinAge) && (double)Vector3.Magnitude(this.gameObject.transform.position - ownerBody.gameObject.transform.position) > (double)maxDistanceFromOwner)
+            if (ownerBody != null && NetworkServer.active && destroyOnTimerComponent != null && destroyOnTimerComponent.GetAge() >= despawnMinAge && Vector3.Magnitude(this.gameObject.transform.position - ownerBody.gameObject.transform.position) > maxDistanceFromOwner)
             {
                 destroyCondition = ElusiveAntlersPickup.ElusiveAntlersDestroyCondition.TooFarFromAttacker;
-                UnityEngine.Object.Destroy((UnityEngine.Object)this.gameObject);
+                UnityEngine.Object.Destroy(this.gameObject);
             }
         }
 
@@ -37,13 +37,13 @@ namespace SeekingTheVoid
             {
                 return;
             }
-            CharacterBody component = ((Component)other).GetComponent<CharacterBody>();
-            if (!(bool)(Object)component)
+            CharacterBody component = other.GetComponent<CharacterBody>();
+            if (!component)
             {
                 return;
             }
             HealthComponent healthComponent = component.healthComponent;
-            if (!(bool)(Object)healthComponent || !healthComponent.alive)
+            if (!healthComponent || !healthComponent.alive)
             {
                 return;
             }
@@ -53,14 +53,14 @@ namespace SeekingTheVoid
             }
             if (NetworkServer.active)
             {
-                int num = (bool)(Object)component.inventory ? component.inventory.GetItemCount(CoastalCoral.CoastalCoralDef) : 1;
-                int a = component.GetBuffCount(CoastalCoral.coralJump);
-                var BuffStacksPerRandom = CoastalCoral.baseJumps + CoastalCoral.stackJumps * (num - 1);
-                var startingBuffStacks = System.Math.Max(CoastalCoral.baseJumps, BuffStacksPerRandom);
+                int itemCount = component.inventory ? component.inventory.GetItemCount(CoastalCoral.CoastalCoralDef) : 1;
+                int charges = component.GetBuffCount(CoastalCoral.coralJump);
+                var maxChargesFromStacks = CoastalCoral.baseJumps + CoastalCoral.stackJumps * (itemCount - 1);
+                var maxCharges = System.Math.Max(CoastalCoral.baseJumps, maxChargesFromStacks);
 
 
 
-                component.SetBuffCount(CoastalCoral.coralJump.buffIndex, Mathf.Min(a + 1, startingBuffStacks));
+                component.SetBuffCount(CoastalCoral.coralJump.buffIndex, Mathf.Min(charges + 1, maxCharges));
 
                 EffectData effectData = new EffectData();
                 effectData.SetNetworkedObjectReference(component.gameObject);
@@ -71,7 +71,7 @@ namespace SeekingTheVoid
                 EffectManager.SpawnEffect(CoastalCoral.CCPickupVFX, effectData, true);
 
                 destroyCondition = ElusiveAntlersPickup.ElusiveAntlersDestroyCondition.Consumed;
-                UnityEngine.Object.Destroy((UnityEngine.Object)this.gameObject);
+                UnityEngine.Object.Destroy(this.gameObject);
             }
         }
     }
