@@ -86,7 +86,7 @@ namespace SeekingTheVoid
 
             // Counts connected holders on the team that will own the ward, including dead ones. A
             // ward only spawns if at least one holder exists there.
-            bool flag = Utils.GetTotalItemCountFromTeam(new Utils.GetTotalItemCountFromTeamArgs(ToxicodendronBrineDef.itemIndex)
+            bool teamHasHolder = Utils.GetTotalItemCountFromTeam(new Utils.GetTotalItemCountFromTeamArgs(ToxicodendronBrineDef.itemIndex)
             {
                 requiredTeam = TeamIndexToBuff,
                 requiresAlive = false,
@@ -99,22 +99,22 @@ namespace SeekingTheVoid
 
             // Spawning networked objects is only valid on the server. Clients skip this step even
             // if the other checks pass.
-            if (flag && !deployableLimited && NetworkServer.active)
+            if (teamHasHolder && !deployableLimited && NetworkServer.active)
             {
                 GameObject obj = Object.Instantiate(WeakWardPrefab);
                 // The ward is parented to the victim so it follows the body; localPosition zero
                 // centres it on the body's origin.
                 obj.transform.parent = body.transform;
                 obj.transform.localPosition = Vector3.zero;
-                TeamFilter component = obj.GetComponent<TeamFilter>();
+                TeamFilter teamFilter = obj.GetComponent<TeamFilter>();
                 // The TeamFilter must be set before NetworkServer.Spawn so clients receive the
                 // correct team with the spawn.
-                component.teamIndex = TeamIndexToBuff;
+                teamFilter.teamIndex = TeamIndexToBuff;
                 NetworkServer.Spawn(obj);
-                Deployable component2 = obj.GetComponent<Deployable>();
+                Deployable deployable = obj.GetComponent<Deployable>();
                 // Registering the ward in the slot ties its lifetime to the victim's master.
                 // RemoveWeakWard and the deployable limit both rely on this registration.
-                body.master.AddDeployable(component2, WeakWardDeployable);
+                body.master.AddDeployable(deployable, WeakWardDeployable);
             }
         }
         /// <summary>
@@ -434,13 +434,12 @@ namespace SeekingTheVoid
                         }
                     }
                     // Ratio of this hit's damage to the attacker's base damage stat; e.g. a 1200
-                    // hit from a body with 300 damage gives 4, which triggers. Despite the name
-                    // this is a threshold, not a probability, and it divides by zero if the body's
-                    // damage is 0.
-                    float chanceToApply = damageReport.damageInfo.damage / base.body.damage;
+                    // hit from a body with 300 damage gives 4, which triggers. It divides by zero
+                    // if the body's damage is 0.
+                    float damageRatio = damageReport.damageInfo.damage / base.body.damage;
                     // Triggers at exactly 4x base damage and above, which is the "400%" in the
                     // description text.
-                    if (chanceToApply >= 4)
+                    if (damageRatio >= 4)
                     {
                         // This is a local copy of the mask with a proc flag added. It is not
                         // passed to anything below, so it has no effect on the calls that follow.
