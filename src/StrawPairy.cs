@@ -89,10 +89,10 @@ namespace SeekingTheVoid
         private static void SetupSpawnCard()
         {
             //Make a custom Gup and Guppy
-            var gupBodyColor = Addressables.LoadAssetAsync<GameObject>("RoR2/DLC1/Gup/GupBody.prefab").WaitForCompletion();
+            var gupBodyPrefab = Addressables.LoadAssetAsync<GameObject>("RoR2/DLC1/Gup/GupBody.prefab").WaitForCompletion();
             // The clone is made with registerNetwork false and registered explicitly further down,
             // after its components have been edited, so the networked prefab carries the changes.
-            var modifiedGupBody = PrefabAPI.InstantiateClone(gupBodyColor, "modifiedGupBody", false);
+            var modifiedGupBody = PrefabAPI.InstantiateClone(gupBodyPrefab, "modifiedGupBody", false);
 
             var modelLocator = modifiedGupBody.GetComponent<ModelLocator>();
             var modelTransform = modelLocator.modelTransform;
@@ -116,7 +116,7 @@ namespace SeekingTheVoid
 
             // The Guppy is cloned from the original Gup body rather than from the modified one, so
             // its size is the base scale times 0.25 with gupSizeModifier not applied.
-            var modifiedGuppyBody = PrefabAPI.InstantiateClone(gupBodyColor, "guppyBody", false);
+            var modifiedGuppyBody = PrefabAPI.InstantiateClone(gupBodyPrefab, "guppyBody", false);
 
             var modelLocatorV2 = modifiedGuppyBody.GetComponent<ModelLocator>();
             var modelTransformV2 = modelLocatorV2.modelTransform;
@@ -556,8 +556,7 @@ namespace SeekingTheVoid
                 TeamFilter component = bodyObject.GetComponent<TeamFilter>();
                 if (component)
                 {
-                    var tempTeamCom = this.body.teamComponent;
-                    component.teamIndex = tempTeamCom.teamIndex;
+                    component.teamIndex = this.body.teamComponent.teamIndex;
                 }
             }
 
