@@ -14,10 +14,10 @@ namespace SeekingTheVoid
         {
             CharacterModel component = base.GetComponentInParent<CharacterModel>();
             this.meshRenderer = base.GetComponentInChildren<MeshRenderer>();
-            if ((bool)(UnityEngine.Object)component)
+            if (component)
             {
                 this.body = component.body;
-                if ((bool)(UnityEngine.Object)this.body)
+                if (this.body)
                 {
                     this.coastalCoralBuffIndex = CoastalCoral.coralJump.buffIndex;
                 }
@@ -35,19 +35,18 @@ namespace SeekingTheVoid
 
         private void FixedUpdate()
         {
-            if ((bool)(UnityEngine.Object)this.buffActiveDisplayMaterial && (bool)(UnityEngine.Object)this.meshRenderer && (bool)(UnityEngine.Object)this.body)
+            if (this.buffActiveDisplayMaterial && this.meshRenderer && this.body)
             {
                 float num = 0.0f;
                 if (this.body.GetBuffCount(CoastalCoral.coralJump) > 0
-                    && (float)this.body.GetBuffCount(CoastalCoral.coralJump) < (float)CoastalCoral.costToJump)
+                    && this.body.GetBuffCount(CoastalCoral.coralJump) < CoastalCoral.costToJump)
                 {
                     num = 0.2f;
                 }
-                else if ((float)this.body.GetBuffCount(CoastalCoral.coralJump) >= (float)CoastalCoral.costToJump)
+                else if (this.body.GetBuffCount(CoastalCoral.coralJump) >= CoastalCoral.costToJump)
                 {
                     num = 0.6f;
                 }
-                this.buffActiveDisplayMaterial.GetFloat("_AlphaBoost");
                 this.buffActiveDisplayMaterial.SetFloat("_AlphaBoost", num);
             }
         }

@@ -34,7 +34,7 @@ namespace SeekingTheVoid
                 position = position + new Vector3(0.0f, UnityEngine.Random.Range(3.5f, 5f), 0.0f);
                 GameObject orbObject = UnityEngine.Object.Instantiate<GameObject>(CoastalCoral.CCPickupOrb, position, Quaternion.identity);
                 GameObject networkedObject = Util.FindNetworkObject(owner);
-                if ((bool)(UnityEngine.Object)networkedObject)
+                if (networkedObject)
                 {
                     orbObject.GetComponent<CoastalCoralPickup>().ownerBody = networkedObject.GetComponent<CharacterBody>();
                 }
